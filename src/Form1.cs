@@ -133,7 +133,7 @@ namespace VeltaNor
 			//
 			InitializeComponent();
 			
-			int end = System.Windows.Forms.Application.UserAppDataPath.LastIndexOf('\\');
+			int end = System.Windows.Forms.Application.UserAppDataPath.LastIndexOf(Path.DirectorySeparatorChar);
 			appDataLoc = System.Windows.Forms.Application.UserAppDataPath.Substring(0, end+1);
 			appLoc = stripFile(System.Windows.Forms.Application.ExecutablePath);
 			
@@ -865,7 +865,7 @@ namespace VeltaNor
 			TreeNode node = treeViewMain.SelectedNode;
 			if(node != null)
 			{
-				treeViewMain.Nodes.Remove(node);
+				node.Remove();
 			}		
 		}
 
@@ -882,7 +882,7 @@ namespace VeltaNor
 					index = node.Index;
 					if(index < treeViewMain.Nodes.Count - 1)
 					{
-						treeViewMain.Nodes.Remove(node);
+						node.Remove();
 						treeViewMain.Nodes.Insert(index+1, node);
 						treeViewMain.SelectedNode = node;
 					}
@@ -892,7 +892,7 @@ namespace VeltaNor
 					index = node.Index;
 					if(index < parent.Nodes.Count - 1)
 					{
-						treeViewMain.Nodes.Remove(node);
+						node.Remove();
 						parent.Nodes.Insert(index+1, node);
 						treeViewMain.SelectedNode = node;
 					}
@@ -903,14 +903,14 @@ namespace VeltaNor
 						if(parentsParent == null)
 						{
 							index = parent.Index;
-							treeViewMain.Nodes.Remove(node);
+							node.Remove();
 							treeViewMain.Nodes.Insert(index+2, node);
 							treeViewMain.SelectedNode = node;
 						}
 						else
 						{
 							index = parent.Index;
-							treeViewMain.Nodes.Remove(node);
+							node.Remove();
 							parentsParent.Nodes.Insert(index+2, node);
 							treeViewMain.SelectedNode = node;
 
@@ -934,7 +934,7 @@ namespace VeltaNor
 					index = node.Index;
 					if(index > 0)
 					{
-						treeViewMain.Nodes.Remove(node);
+						node.Remove();
 						treeViewMain.Nodes.Insert(index-1, node);
 						treeViewMain.SelectedNode = node;
 					}
@@ -944,7 +944,7 @@ namespace VeltaNor
 					index = node.Index;
 					if(index > 0)
 					{
-						treeViewMain.Nodes.Remove(node);
+						node.Remove();
 						parent.Nodes.Insert(index-1, node);
 						treeViewMain.SelectedNode = node;
 					}
@@ -955,14 +955,14 @@ namespace VeltaNor
 						if(parentsParent == null)
 						{
 							index = parent.Index;
-							treeViewMain.Nodes.Remove(node);
+							node.Remove();
 							treeViewMain.Nodes.Insert(index, node);
 							treeViewMain.SelectedNode = node;
 						}
 						else
 						{
 							index = parent.Index;
-							treeViewMain.Nodes.Remove(node);
+							node.Remove();
 							parentsParent.Nodes.Insert(index-1, node);
 							treeViewMain.SelectedNode = node;
 
@@ -989,14 +989,14 @@ namespace VeltaNor
 					if(parentsParent == null)
 					{
 						index = parent.Index;
-						treeViewMain.Nodes.Remove(node);
+						node.Remove();
 						treeViewMain.Nodes.Insert(index+1, node);
 						treeViewMain.SelectedNode = node;
 					}
 					else
 					{
 						index = parent.Index;
-						treeViewMain.Nodes.Remove(node);
+						node.Remove();
 						parentsParent.Nodes.Insert(index+1, node);
 						treeViewMain.SelectedNode = node;
 					}
@@ -1025,7 +1025,7 @@ namespace VeltaNor
 						newParent = parent.Nodes[index-1];
 					}
 					
-					treeViewMain.Nodes.Remove(node);
+					node.Remove();
 					newParent.Nodes.Add(node);
 					treeViewMain.SelectedNode = node;
 				}
@@ -1444,7 +1444,7 @@ namespace VeltaNor
 		{
 			if(node != null)
 			{
-				treeViewMain.Nodes.Remove(node);
+				node.Remove();
 			}
 		}
 		
@@ -1798,13 +1798,13 @@ namespace VeltaNor
 		
 		private string stripDir(string fullPath)
 		{
-			int lastBS = fullPath.LastIndexOf('\\');
+			int lastBS = fullPath.LastIndexOf(Path.DirectorySeparatorChar);
 			return fullPath.Substring(lastBS+1);
 		}
 		
 		private string stripFile(string fullPath)
 		{
-			int lastBS = fullPath.LastIndexOf('\\');
+			int lastBS = fullPath.LastIndexOf(Path.DirectorySeparatorChar);
 			return fullPath.Substring(0, lastBS+1);
 		}
 		

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Xml;
+using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters;
 
@@ -92,6 +93,33 @@ namespace VeltaNor
 			xmlWriter.WriteEndElement();
 			xmlWriter.Close();
 			return true;
+		}
+
+		/// <summary>
+		/// Reads the file that store writes. With no file yet, DesktopBounds is the default.
+		/// </summary>
+		public static Prefs load(String fileName)
+		{
+			Prefs prefs = new Prefs();
+			prefs.defaultBounds = new Rectangle(DEFAULT_X, DEFAULT_Y, DEFAULT_W, DEFAULT_H);
+			prefs.desktopBounds = prefs.defaultBounds;
+			if(!File.Exists(fileName))
+			{
+				return prefs;
+			}
+
+			XmlDocument doc = new XmlDocument();
+			doc.Load(fileName);
+			XmlElement root = doc.DocumentElement;
+			prefs.x = Int32.Parse(root["X"].InnerText);
+			prefs.y = Int32.Parse(root["Y"].InnerText);
+			prefs.w = Int32.Parse(root["W"].InnerText);
+			prefs.h = Int32.Parse(root["H"].InnerText);
+			prefs.desktopBounds = new Rectangle(prefs.x, prefs.y, prefs.w, prefs.h);
+			prefs.showLeds = Boolean.Parse(root["ShowLeds"].InnerText);
+			prefs.autoJournal = Boolean.Parse(root["AutoJournal"].InnerText);
+			prefs.minToTray = Boolean.Parse(root["MinimizeToSystemTray"].InnerText);
+			return prefs;
 		}
 
 		/// <summary>
