@@ -904,14 +904,14 @@ namespace VeltaNor
 						{
 							index = parent.Index;
 							node.Remove();
-							treeViewMain.Nodes.Insert(index+2, node);
+							treeViewMain.Nodes.Insert(Math.Min(index+2, treeViewMain.Nodes.Count), node);
 							treeViewMain.SelectedNode = node;
 						}
 						else
 						{
 							index = parent.Index;
 							node.Remove();
-							parentsParent.Nodes.Insert(index+2, node);
+							parentsParent.Nodes.Insert(Math.Min(index+2, parentsParent.Nodes.Count), node);
 							treeViewMain.SelectedNode = node;
 
 						}
@@ -963,7 +963,7 @@ namespace VeltaNor
 						{
 							index = parent.Index;
 							node.Remove();
-							parentsParent.Nodes.Insert(index-1, node);
+							parentsParent.Nodes.Insert(index, node);
 							treeViewMain.SelectedNode = node;
 
 						}
@@ -1051,6 +1051,7 @@ namespace VeltaNor
 				else
 				{
 					cur.Checked = true;
+					((ToDoItem) cur.Tag).DateMarkedComplete = System.DateTime.Now;
 					paintNode(cur);
 				}
 			}
