@@ -13,7 +13,6 @@ namespace VeltaNor
 	public class PrintUtility
 	{
 		private const int INDENT = 20;
-		private const int BOX = 10;
 
 		private TreeView treeView;
 		private String heading;
@@ -86,15 +85,10 @@ namespace VeltaNor
 					return;
 				}
 				float x = left + node.Level * INDENT;
-				float boxTop = y + (height - BOX) / 2;
-				g.DrawRectangle(Pens.Black, x, boxTop, BOX, BOX);
-				if(node.Checked)
-				{
-					g.DrawLine(Pens.Black, x + 2, boxTop + 5, x + 4, boxTop + 8);
-					g.DrawLine(Pens.Black, x + 4, boxTop + 8, x + 8, boxTop + 2);
-				}
+				// The check box is drawn as a ballot box character, checked or not.
+				g.DrawString(node.Checked ? "\u2611" : "\u2610", treeView.Font, Brushes.Black, x, y);
 				Color color = (node.ForeColor.IsEmpty ? Color.Black : node.ForeColor);
-				g.DrawString(node.Text, font, new SolidBrush(color), x + BOX + 4, y);
+				g.DrawString(node.Text, font, new SolidBrush(color), x + INDENT, y);
 				y += height;
 				nextNode++;
 			}
