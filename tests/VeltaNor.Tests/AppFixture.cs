@@ -12,7 +12,7 @@ namespace VeltaNor.Tests
 	/// One Form1 for the whole run, built and run on its own thread as Main does; tests reach it
 	/// on that thread. Its data folder and registry live under the HOME that test.runsettings sets.
 	/// </summary>
-	public class AppFixture : IDisposable
+	public class AppFixture
 	{
 		public const int PORT = 18027;
 		private const BindingFlags ANY = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
@@ -140,10 +140,6 @@ namespace VeltaNor.Tests
 				}
 			}
 			return null;
-		}
-
-		public void Dispose()
-		{
 		}
 	}
 
