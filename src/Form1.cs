@@ -1668,6 +1668,10 @@ namespace VeltaNor
 
 		private void treeViewMain_Leave(object sender, System.EventArgs e)
 		{
+			if(treeViewMain.SelectedNode == null)
+			{
+				return;
+			}
 			System.Console.Out.Write("Leave: ");
 			System.Console.Out.WriteLine(treeViewMain.SelectedNode.Text);
 		}
@@ -1920,6 +1924,10 @@ namespace VeltaNor
 		private void treeViewMain_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)
 		{
 			TreeNode node = treeViewMain.SelectedNode;
+			if(node == null)
+			{
+				return;
+			}
 			node.SelectedImageIndex = node.ImageIndex;
 		}
 

@@ -139,5 +139,15 @@ namespace VeltaNor.Tests
 			app.key(System.Windows.Forms.Keys.Up | System.Windows.Forms.Keys.Control);
 			Assert.Equal("a(x,b,p)", app.shape());
 		}
+
+		[Fact]
+		public void theTreesLeaveAndAfterSelectDoNothingWithNoItemSelected()
+		{
+			app.load("a");
+			app.onUi(() => { app.tree.SelectedNode = null; return null; });
+			app.call("treeViewMain_Leave", app.tree, EventArgs.Empty);
+			app.call("treeViewMain_AfterSelect", app.tree, new System.Windows.Forms.TreeViewEventArgs(null));
+			Assert.Equal("a", app.shape());
+		}
 	}
 }
