@@ -102,6 +102,7 @@ namespace VeltaNor
 		private System.Windows.Forms.ContextMenu itemMenu;
 		private System.Windows.Forms.MenuItem miDeleteItem;
 		private System.Windows.Forms.MenuItem miOpenEmail;
+		private bool ctrlArrowDown = false;
 		
 		protected override void WndProc(ref Message m)
 		{
@@ -677,6 +678,9 @@ namespace VeltaNor
 			this.treeViewMain.Validating += new System.ComponentModel.CancelEventHandler(this.treeViewMain_Validating);
 			this.treeViewMain.KeyUp += new System.Windows.Forms.KeyEventHandler(this.treeViewMain_KeyUp);
 			this.treeViewMain.DoubleClick += new System.EventHandler(this.treeViewMain_DoubleClick);
+			this.treeViewMain.PreviewKeyDown += new System.Windows.Forms.PreviewKeyDownEventHandler(this.treeViewMain_PreviewKeyDown);
+			this.treeViewMain.KeyDown += new System.Windows.Forms.KeyEventHandler(this.treeViewMain_KeyDown);
+			this.treeViewMain.BeforeSelect += new System.Windows.Forms.TreeViewCancelEventHandler(this.treeViewMain_BeforeSelect);
 			this.treeViewMain.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.treeViewMain_AfterSelect);
 			this.treeViewMain.AfterLabelEdit += new System.Windows.Forms.NodeLabelEditEventHandler(this.treeViewMain_AfterLabelEdit);
 			this.treeViewMain.Leave += new System.EventHandler(this.treeViewMain_Leave);
@@ -1919,6 +1923,23 @@ namespace VeltaNor
 				menuLEDs.Checked = true;
 			}
 			
+		}
+
+		private void treeViewMain_PreviewKeyDown(object sender, System.Windows.Forms.PreviewKeyDownEventArgs e)
+		{
+			// Ctrl with an arrow key moves the selected item (treeViewMain_KeyUp), not the selection;
+			// Mono's tree selects another item on an arrow key before KeyDown whatever the modifiers.
+			ctrlArrowDown = e.Control && (e.KeyCode == Keys.Up || e.KeyCode == Keys.Down || e.KeyCode == Keys.Left || e.KeyCode == Keys.Right);
+		}
+
+		private void treeViewMain_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+		{
+			ctrlArrowDown = false;
+		}
+
+		private void treeViewMain_BeforeSelect(object sender, System.Windows.Forms.TreeViewCancelEventArgs e)
+		{
+			e.Cancel = ctrlArrowDown;
 		}
 
 		private void treeViewMain_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)

@@ -141,6 +141,18 @@ namespace VeltaNor.Tests
 		}
 
 		[Fact]
+		public void aCtrlArrowKeyGoingDownLeavesTheSelectionForTheMove()
+		{
+			app.load("a", "b");
+			app.select("b");
+			app.call("treeViewMain_PreviewKeyDown", app.tree, new System.Windows.Forms.PreviewKeyDownEventArgs(System.Windows.Forms.Keys.Up | System.Windows.Forms.Keys.Control));
+			app.select("a"); // as Mono's tree does on an arrow key, before KeyDown
+			app.call("treeViewMain_KeyDown", app.tree, new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Up | System.Windows.Forms.Keys.Control));
+			app.key(System.Windows.Forms.Keys.Up | System.Windows.Forms.Keys.Control);
+			Assert.Equal("b,a", app.shape());
+		}
+
+		[Fact]
 		public void theTreesLeaveAndAfterSelectDoNothingWithNoItemSelected()
 		{
 			app.load("a");
