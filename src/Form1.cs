@@ -1624,8 +1624,19 @@ namespace VeltaNor
 
 		private void menuItem7_Click(object sender, System.EventArgs e)
 		{
+			openDocument(appLoc + "help" + Path.DirectorySeparatorChar + "help.html");
+		}
+
+		private void openDocument(string path)
+		{
 			System.Diagnostics.ProcessStartInfo psi = 
-				new System.Diagnostics.ProcessStartInfo(appLoc+@"help\help.html");
+				new System.Diagnostics.ProcessStartInfo(path);
+			if(Environment.OSVersion.Platform == PlatformID.Unix)
+			{
+				// Mono cannot hand a document to its program: xdg-open stands where Windows' file associations stand
+				psi = new System.Diagnostics.ProcessStartInfo("xdg-open", "\"" + path + "\"");
+				psi.UseShellExecute = false;
+			}
 			System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi);
 		}
 
@@ -2103,9 +2114,9 @@ namespace VeltaNor
 				       @"DraveTec To Do");
 				return;
 			}
-			string pathToEmail = remoteCMTD.Folder + "\\email" + fileName + ".msg";
+			string pathToEmail = remoteCMTD.Folder + Path.DirectorySeparatorChar + "email" + fileName + ".msg";
 			
-			System.Diagnostics.Process p = System.Diagnostics.Process.Start(pathToEmail);
+			openDocument(pathToEmail);
 		}
 		private int getPortNum()
 		{

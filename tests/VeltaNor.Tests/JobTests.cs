@@ -233,7 +233,7 @@ namespace VeltaNor.Tests
 		public void helpContentsLiesWhereTheProgramLooksForIt()
 		{
 			String programFolder = (String) app.call("stripFile", new Uri(typeof(Form1).Assembly.CodeBase).LocalPath);
-			Assert.True(File.Exists(programFolder + @"help\help.html"));
+			Assert.True(File.Exists(programFolder + "help" + Path.DirectorySeparatorChar + "help.html"));
 		}
 
 		[Fact]
