@@ -124,6 +124,12 @@ namespace VeltaNor
 		private void notifyIcon_Click(object sender, EventArgs e)
 		{
 			this.Show();
+			this.WindowState = FormWindowState.Normal;
+		}
+		private void Form1_Resize(object sender, System.EventArgs e)
+		{
+			if(prefs.MinToTray && this.WindowState == FormWindowState.Minimized)
+				this.Hide();
 		}
 
 		public Form1()
@@ -742,6 +748,7 @@ namespace VeltaNor
 			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
 			this.Text = "DraveTec To Do";
 			this.Closing += new System.ComponentModel.CancelEventHandler(this.Form1_Closing);
+			this.Resize += new System.EventHandler(this.Form1_Resize);
 			this.ResumeLayout(false);
 		}
 		#endregion

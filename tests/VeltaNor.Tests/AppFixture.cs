@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -140,6 +141,37 @@ namespace VeltaNor.Tests
 				}
 			}
 			return null;
+		}
+
+		[DllImport("libX11.so.6")]
+		private static extern IntPtr XOpenDisplay(IntPtr name);
+		[DllImport("libX11.so.6")]
+		private static extern IntPtr XInternAtom(IntPtr display, String name, bool onlyIfExists);
+		[DllImport("libX11.so.6")]
+		private static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+		[DllImport("libX11.so.6")]
+		private static extern int XChangeProperty(IntPtr display, IntPtr window, IntPtr property, IntPtr type, int format, int mode, IntPtr[] data, int count);
+		[DllImport("libX11.so.6")]
+		private static extern int XCloseDisplay(IntPtr display);
+
+		/// <summary>
+		/// Marks Form1's window minimized or not in _NET_WM_STATE, as a window manager does, and
+		/// waits till Mono's WindowState reads it; the tests' display has no window manager.
+		/// </summary>
+		public void markMinimized(bool minimized)
+		{
+			IntPtr display = XOpenDisplay(IntPtr.Zero);
+			IntPtr root, frame, children;
+			int count;
+			XQueryTree(display, (IntPtr) onUi(() => form.Handle), out root, out frame, out children, out count);
+			IntPtr[] hidden = { XInternAtom(display, "_NET_WM_STATE_HIDDEN", false) };
+			XChangeProperty(display, frame, XInternAtom(display, "_NET_WM_STATE", false), XInternAtom(display, "ATOM", false), 32, 0, hidden, minimized ? 1 : 0);
+			XCloseDisplay(display);
+			FormWindowState wanted = (minimized ? FormWindowState.Minimized : FormWindowState.Normal);
+			for(int i = 0; i < 50 && (FormWindowState) onUi(() => form.WindowState) != wanted; i++)
+			{
+				Thread.Sleep(100);
+			}
 		}
 	}
 

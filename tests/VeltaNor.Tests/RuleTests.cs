@@ -161,5 +161,19 @@ namespace VeltaNor.Tests
 			app.call("treeViewMain_AfterSelect", app.tree, new System.Windows.Forms.TreeViewEventArgs(null));
 			Assert.Equal("a", app.shape());
 		}
+
+		[Fact]
+		public void minimizingWithoutASystemCommandStillGoesToTheTrayAndTheTrayIconShowsTheWindow()
+		{
+			Prefs prefs = (Prefs) app.field("prefs");
+			prefs.MinToTray = true;
+			app.markMinimized(true); // as the window manager minimizes it under Mono, with no WM_SYSCOMMAND
+			bool hidden = !app.form.Visible;
+			prefs.MinToTray = false;
+			app.markMinimized(false);
+			app.call("notifyIcon_Click", null, EventArgs.Empty);
+			Assert.True(hidden);
+			Assert.True(app.form.Visible);
+		}
 	}
 }
