@@ -27,9 +27,7 @@ namespace VeltaNor
 
 		public bool store(String fileName)
 		{
-			// Returns true even when saveXML could not open the file and wrote nothing.
-			saveXML(fileName);
-			return true;
+			return saveXML(fileName);
 		}
 
 		public static ToDoItems load(String fileName)
@@ -47,7 +45,7 @@ namespace VeltaNor
 			return obj;
 		}
 
-		private void saveXML(String fileName)
+		private bool saveXML(String fileName)
 		{
 			XmlTextWriter xmlWriter = null;
 			
@@ -57,35 +55,40 @@ namespace VeltaNor
 			} 
 			catch(Exception) 
 			{
-				return;
+				return false;
 			}
 			
-			xmlWriter.Formatting = Formatting.Indented;
-			xmlWriter.WriteStartElement("ToDoItems");
-			
-			foreach(ToDoItem item in list)
+			try
 			{
-				xmlWriter.WriteStartElement("ToDoItem");				
+				xmlWriter.Formatting = Formatting.Indented;
+				xmlWriter.WriteStartElement("ToDoItems");
+			
+				foreach(ToDoItem item in list)
+				{
+					xmlWriter.WriteStartElement("ToDoItem");				
 				
-				xmlWriter.WriteElementString("Type", item.Type.ToString());
-				xmlWriter.WriteElementString("Text", item.Text);
-				xmlWriter.WriteElementString("HasChildren", item.HasChildren.ToString());
-				xmlWriter.WriteElementString("Level", item.Level.ToString());
-				xmlWriter.WriteElementString("IsExpanded", item.IsExpanded.ToString());
-				xmlWriter.WriteElementString("IsChecked", item.IsChecked.ToString());
-				// Written in the current culture's format and read back with DateTime.Parse in the
-				// current culture.
-				xmlWriter.WriteElementString("DateMarkedComplete", item.DateMarkedComplete.ToString());
-				xmlWriter.WriteElementString("LedColor", item.LedColor.ToString());
-				xmlWriter.WriteElementString("FileName", item.FileName.ToString());
+					xmlWriter.WriteElementString("Type", item.Type.ToString());
+					xmlWriter.WriteElementString("Text", item.Text);
+					xmlWriter.WriteElementString("HasChildren", item.HasChildren.ToString());
+					xmlWriter.WriteElementString("Level", item.Level.ToString());
+					xmlWriter.WriteElementString("IsExpanded", item.IsExpanded.ToString());
+					xmlWriter.WriteElementString("IsChecked", item.IsChecked.ToString());
+					// Written in the round-trip format, which DateTime.Parse reads in any culture.
+					xmlWriter.WriteElementString("DateMarkedComplete", item.DateMarkedComplete.ToString("o"));
+					xmlWriter.WriteElementString("LedColor", item.LedColor.ToString());
+					xmlWriter.WriteElementString("FileName", item.FileName.ToString());
 				
-				xmlWriter.WriteEndElement();	// End of element "ToDoItem"
+					xmlWriter.WriteEndElement();	// End of element "ToDoItem"
+				}
+			
+				xmlWriter.WriteEndElement();	// End of element "ToDoItems"
+			}
+			finally
+			{
+				xmlWriter.Close();
 			}
 			
-			xmlWriter.WriteEndElement();	// End of element "ToDoItems"
-			xmlWriter.Close();
-			
-			return;	
+			return true;
 		}
 
 		
@@ -93,7 +96,7 @@ namespace VeltaNor
 		{
 			ToDoItems toDoItems = new ToDoItems();
 			
-			XmlTextReader xmlReader = new XmlTextReader("file://" + fileName);
+			XmlTextReader xmlReader = new XmlTextReader(fileName);
 			xmlReader.DtdProcessing = DtdProcessing.Ignore;
 			
 			ToDoItem item = null;
@@ -145,7 +148,7 @@ namespace VeltaNor
 						
 						if (xmlReader.LocalName.Equals("DateMarkedComplete"))
 						{
-							item.DateMarkedComplete = DateTime.Parse(xmlReader.ReadString());
+							item.DateMarkedComplete = DateTime.Parse(xmlReader.ReadString(), null, System.Globalization.DateTimeStyles.RoundtripKind);
 						}
 
 						if (xmlReader.LocalName.Equals("LedColor"))
@@ -165,7 +168,7 @@ namespace VeltaNor
 					toDoItems.add(item);
 				}
 			}
-			catch(Exception e)
+			catch(System.IO.FileNotFoundException e)
 			{
 				Console.Write(e);
 			}

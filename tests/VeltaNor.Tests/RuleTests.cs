@@ -1,7 +1,9 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace VeltaNor.Tests
@@ -32,9 +34,9 @@ namespace VeltaNor.Tests
 		}
 
 		[Fact]
-		public void aListFileKeepsEveryFieldOfItsItems()
+		public void aListFileKeepsEveryFieldOfItsItemsInAnyCulture()
 		{
-			DateTime when = new DateTime(2026, 3, 4, 5, 6, 7);
+			DateTime when = new DateTime(2026, 3, 4, 5, 6, 7, 89);
 			ToDoItems items = new ToDoItems();
 			ToDoItem mail = new ToDoItem(ToDoItem.TYPE_EMAIL, "mail", true, 0, false, true);
 			mail.DateMarkedComplete = when;
@@ -42,15 +44,31 @@ namespace VeltaNor.Tests
 			mail.FileName = "1001";
 			items.add(mail);
 			items.add(newItem("child", 1, when));
-			String file = app.dataFolder + "roundtrip.cmtdx";
-			items.store(file);
-
+			String file = app.dataFolder + "round#trip %20.cmtdx";
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+			Assert.True(items.store(file));
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
 			ToDoItems loaded = ToDoItems.load(file);
+			Thread.CurrentThread.CurrentCulture = culture;
 			ToDoItem first = (ToDoItem) loaded.list[0];
 			Assert.Equal(new object[] { 1, "mail", true, 0, false, true, when, 3, "1001" },
 				new object[] { first.Type, first.Text, first.HasChildren, first.Level, first.IsExpanded, first.IsChecked, first.DateMarkedComplete, first.LedColor, first.FileName });
 			Assert.Equal(1, ((ToDoItem) loaded.list[1]).Level);
 			Assert.Empty(ToDoItems.load(app.dataFolder + "missing.cmtdx").list);
+		}
+
+		[Fact]
+		public void aListFileThatCannotBeWrittenOrReadWholeFails()
+		{
+			ToDoItems items = new ToDoItems();
+			items.add(newItem("a", 0, DateTime.Now));
+			Assert.False(items.store(app.dataFolder + "no folder" + Path.DirectorySeparatorChar + "a.cmtdx"));
+
+			String file = app.dataFolder + "broken.cmtdx";
+			items.store(file);
+			File.WriteAllText(file, File.ReadAllText(file).Replace("<Level>0</Level>", "<Level>x</Level>"));
+			Assert.ThrowsAny<Exception>(() => ToDoItems.load(file));
 		}
 
 		[Fact]
