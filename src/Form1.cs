@@ -149,7 +149,7 @@ namespace VeltaNor
 			prefs = Prefs.load(appDataLoc + "cmtd.prefsx");
 			
 			notifyIcon = new NotifyIcon();
-			notifyIcon.Icon = new Icon("App.ico");
+			notifyIcon.Icon = new Icon(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App.ico"));
 			notifyIcon.Text = "DraveTec ToDo";
 			notifyIcon.Visible=prefs.MinToTray;
 			notifyIcon.Click += new EventHandler(notifyIcon_Click);
@@ -1186,12 +1186,7 @@ namespace VeltaNor
 		
 		private int getLevel(TreeNode node)
 		{
-			string path = node.FullPath;
-			string pathSep = treeViewMain.PathSeparator;
-			char[] sep = pathSep.ToCharArray();
-			string [] elems = path.Split(sep[0]);
-
-			int level = elems.Length - 1;
+			int level = node.Level;
 			
 			return level;
 		}
@@ -1934,6 +1929,8 @@ namespace VeltaNor
 				{
 					ToDoItem item = (ToDoItem) node.Tag;
 					int index =  item.LedColor;
+					if (item.FileName.Length > 0)
+						index = (index == LED_TRANSPARENT ? LED_OFF : index) + 4;
 					node.ImageIndex = index;
 					node.SelectedImageIndex = index;
 				}
@@ -2022,6 +2019,8 @@ namespace VeltaNor
 		}
 		private void checkNode(TreeNode n)
 		{
+			if(!n.Checked)
+				((ToDoItem) n.Tag).DateMarkedComplete = System.DateTime.Now;
 			n.Checked = true;
 			if(n.GetNodeCount(true) > 0)
 			{
@@ -2058,6 +2057,8 @@ namespace VeltaNor
 				{
 					ToDoItem item = (ToDoItem) node.Tag;
 					int index =  item.LedColor;
+					if (item.FileName.Length > 0)
+						index = (index == LED_TRANSPARENT ? LED_OFF : index) + 4;
 					node.ImageIndex = index;
 					node.SelectedImageIndex = index;
 				}

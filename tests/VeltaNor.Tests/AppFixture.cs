@@ -35,7 +35,8 @@ namespace VeltaNor.Tests
 			dataFolder = Path.GetDirectoryName(Application.UserAppDataPath) + Path.DirectorySeparatorChar;
 			Directory.CreateDirectory(dataFolder);
 			File.WriteAllText(dataFolder + "port", PORT + "\n");
-			Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+			// Started outside the program's folder, as a user may start it.
+			Directory.SetCurrentDirectory(dataFolder);
 
 			ManualResetEvent shown = new ManualResetEvent(false);
 			Thread ui = new Thread(() =>

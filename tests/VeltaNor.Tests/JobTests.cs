@@ -131,6 +131,9 @@ namespace VeltaNor.Tests
 			Assert.Equal(5, app.tree.SelectedNode.ImageIndex);
 			app.key(Keys.G);
 			Assert.Equal(8, app.tree.SelectedNode.ImageIndex);
+			app.call("menuLEDs_Click", null, EventArgs.Empty);
+			app.call("menuLEDs_Click", null, EventArgs.Empty);
+			Assert.Equal(8, app.select("mail").ImageIndex);
 		}
 
 		[Fact]
@@ -207,8 +210,10 @@ namespace VeltaNor.Tests
 		public void markAllCompleteAndIncompleteReachNestedItems()
 		{
 			app.load("a", "-b", "c");
+			item("b").DateMarkedComplete = DateTime.MinValue;
 			app.onUi(() => { foreach(TreeNode n in app.tree.Nodes) { app.call("checkNode", n); } return null; });
 			Assert.True(app.select("b").Checked && app.select("c").Checked);
+			Assert.True(DateTime.Now - item("b").DateMarkedComplete < TimeSpan.FromMinutes(1));
 			app.onUi(() => { foreach(TreeNode n in app.tree.Nodes) { app.call("uncheckNode", n); } return null; });
 			Assert.False(app.select("a").Checked || app.select("b").Checked);
 		}

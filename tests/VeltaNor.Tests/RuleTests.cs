@@ -80,6 +80,10 @@ namespace VeltaNor.Tests
 			ToDoItems items = (ToDoItems) app.call("convertTreeViewToItemList");
 			Assert.Equal(new[] { 0, 1, 2, 0, 1 }, items.list.Cast<ToDoItem>().Select(i => i.Level));
 			Assert.Equal(new[] { true, true, false, true, false }, items.list.Cast<ToDoItem>().Select(i => i.HasChildren));
+
+			app.load("a\\b", "-c\\d");
+			items = (ToDoItems) app.call("convertTreeViewToItemList");
+			Assert.Equal(new[] { 0, 1 }, items.list.Cast<ToDoItem>().Select(i => i.Level));
 		}
 
 		[Fact]
