@@ -1162,6 +1162,8 @@ namespace VeltaNor
 				node.ForeColor = Color.Black;
 				node.NodeFont = f2;
 			}
+			if (f != treeViewMain.Font)
+				f.Dispose();
 		}
 		private void treeViewMain_AfterCheck(object sender, System.Windows.Forms.TreeViewEventArgs e)
 		{
@@ -1327,6 +1329,7 @@ namespace VeltaNor
 
 		private void timer1_Tick(object sender, System.EventArgs e)
 		{
+			labelDate.Text = System.DateTime.Now.ToLongDateString();
 			if(!prefs.AutoJournal)
 			{
 				return;
@@ -2022,6 +2025,7 @@ namespace VeltaNor
 			if(!n.Checked)
 				((ToDoItem) n.Tag).DateMarkedComplete = System.DateTime.Now;
 			n.Checked = true;
+			paintNode(n);
 			if(n.GetNodeCount(true) > 0)
 			{
 				foreach(TreeNode nn in n.Nodes)
@@ -2034,6 +2038,7 @@ namespace VeltaNor
 		private void uncheckNode(TreeNode n)
 		{
 			n.Checked = false;
+			paintNode(n);
 			if(n.GetNodeCount(true) > 0)
 			{
 				foreach(TreeNode nn in n.Nodes)
