@@ -57,26 +57,26 @@ namespace VeltaNor
 		private System.Windows.Forms.ToolBarButton toolBarSeparator2;
 		private System.Windows.Forms.ToolBarButton toolBarSeparator1;
 		private System.Windows.Forms.ImageList imageListNode;
-		private System.Windows.Forms.MenuItem menuItem1;
-		private System.Windows.Forms.MenuItem menuItem2;
-		private System.Windows.Forms.MenuItem menuItem3;
-		private System.Windows.Forms.MenuItem menuItem4;
-		private System.Windows.Forms.MenuItem menuItem5;
-		private System.Windows.Forms.MenuItem menuItem6;
-		private System.Windows.Forms.MenuItem menuItem7;
-		private System.Windows.Forms.MenuItem menuItem8;
+		private System.Windows.Forms.MenuItem menuItemPrintPreview;
+		private System.Windows.Forms.MenuItem menuItemPrint;
+		private System.Windows.Forms.MenuItem menuFileSeparator4;
+		private System.Windows.Forms.MenuItem menuItemSave;
+		private System.Windows.Forms.MenuItem menuFileSeparator2;
+		private System.Windows.Forms.MenuItem menuHelp;
+		private System.Windows.Forms.MenuItem menuHelpContents;
+		private System.Windows.Forms.MenuItem menuHelpAbout;
 		private System.Windows.Forms.ToolBarButton toolBarSeparator3;
 		private System.Windows.Forms.ToolBarButton toolBarJournal;
 		private System.Windows.Forms.ToolBarButton toolBarRightItem;
-		private System.Windows.Forms.MenuItem menuItem9;
+		private System.Windows.Forms.MenuItem menuView;
 		private System.Windows.Forms.MenuItem menuResetSizeAndLoc;
 		private System.Windows.Forms.MenuItem menuItemSaveAs;
 		private System.Windows.Forms.MenuItem menuItemOpen;
-		private System.Windows.Forms.MenuItem menuItem11;
+		private System.Windows.Forms.MenuItem menuFileSeparator1;
 		
 		public string appDataLoc;
 		public string appLoc;
-		private System.Windows.Forms.MenuItem menuItem10;
+		private System.Windows.Forms.MenuItem menuFileSeparator3;
 		private System.Windows.Forms.MenuItem menuFileRecentFile;
 		
 		public string openFile;
@@ -87,7 +87,7 @@ namespace VeltaNor
 		private System.Windows.Forms.MenuItem menuItemNew;
 		private System.Windows.Forms.MenuItem menuLEDs;
 		private System.Windows.Forms.MenuItem menuAutoJournal;
-		private System.Windows.Forms.MenuItem menuItem12;
+		private System.Windows.Forms.MenuItem menuList;
 		private System.Windows.Forms.MenuItem menuItemCheckAll;
 		private System.Windows.Forms.MenuItem menuItemUncheckAll;
 		
@@ -332,30 +332,30 @@ namespace VeltaNor
 			this.menuFile = new System.Windows.Forms.MenuItem();
 			this.menuItemNew = new System.Windows.Forms.MenuItem();
 			this.menuItemOpen = new System.Windows.Forms.MenuItem();
-			this.menuItem11 = new System.Windows.Forms.MenuItem();
-			this.menuItem4 = new System.Windows.Forms.MenuItem();
+			this.menuFileSeparator1 = new System.Windows.Forms.MenuItem();
+			this.menuItemSave = new System.Windows.Forms.MenuItem();
 			this.menuItemSaveAs = new System.Windows.Forms.MenuItem();
-			this.menuItem5 = new System.Windows.Forms.MenuItem();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
-			this.menuItem10 = new System.Windows.Forms.MenuItem();
+			this.menuFileSeparator2 = new System.Windows.Forms.MenuItem();
+			this.menuItemPrintPreview = new System.Windows.Forms.MenuItem();
+			this.menuItemPrint = new System.Windows.Forms.MenuItem();
+			this.menuFileSeparator3 = new System.Windows.Forms.MenuItem();
 			this.menuFileRecentFile = new System.Windows.Forms.MenuItem();
-			this.menuItem3 = new System.Windows.Forms.MenuItem();
+			this.menuFileSeparator4 = new System.Windows.Forms.MenuItem();
 			this.menuFileExit = new System.Windows.Forms.MenuItem();
-			this.menuItem9 = new System.Windows.Forms.MenuItem();
+			this.menuView = new System.Windows.Forms.MenuItem();
 			this.menuResetSizeAndLoc = new System.Windows.Forms.MenuItem();
 			this.menuLEDs = new System.Windows.Forms.MenuItem();
 			this.menuItemViewPrefs = new System.Windows.Forms.MenuItem();
-			this.menuItem12 = new System.Windows.Forms.MenuItem();
+			this.menuList = new System.Windows.Forms.MenuItem();
 			this.menuItemCheckAll = new System.Windows.Forms.MenuItem();
 			this.menuItemUncheckAll = new System.Windows.Forms.MenuItem();
 			this.menuItemJournal = new System.Windows.Forms.MenuItem();
 			this.menuViewJournal = new System.Windows.Forms.MenuItem();
 			this.menuMergeJournal = new System.Windows.Forms.MenuItem();
 			this.menuAutoJournal = new System.Windows.Forms.MenuItem();
-			this.menuItem6 = new System.Windows.Forms.MenuItem();
-			this.menuItem7 = new System.Windows.Forms.MenuItem();
-			this.menuItem8 = new System.Windows.Forms.MenuItem();
+			this.menuHelp = new System.Windows.Forms.MenuItem();
+			this.menuHelpContents = new System.Windows.Forms.MenuItem();
+			this.menuHelpAbout = new System.Windows.Forms.MenuItem();
 			this.toolBar1 = new System.Windows.Forms.ToolBar();
 			this.toolBarSave = new System.Windows.Forms.ToolBarButton();
 			this.toolBarSeparator1 = new System.Windows.Forms.ToolBarButton();
@@ -383,10 +383,10 @@ namespace VeltaNor
 			// 
 			this.mainMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					  this.menuFile,
-																					  this.menuItem9,
-																					  this.menuItem12,
+																					  this.menuView,
+																					  this.menuList,
 																					  this.menuItemJournal,
-																					  this.menuItem6});
+																					  this.menuHelp});
 			// 
 			// menuFile
 			// 
@@ -394,15 +394,15 @@ namespace VeltaNor
 			this.menuFile.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					 this.menuItemNew,
 																					 this.menuItemOpen,
-																					 this.menuItem11,
-																					 this.menuItem4,
+																					 this.menuFileSeparator1,
+																					 this.menuItemSave,
 																					 this.menuItemSaveAs,
-																					 this.menuItem5,
-																					 this.menuItem1,
-																					 this.menuItem2,
-																					 this.menuItem10,
+																					 this.menuFileSeparator2,
+																					 this.menuItemPrintPreview,
+																					 this.menuItemPrint,
+																					 this.menuFileSeparator3,
 																					 this.menuFileRecentFile,
-																					 this.menuItem3,
+																					 this.menuFileSeparator4,
 																					 this.menuFileExit});
 			this.menuFile.Text = "&File";
 			// 
@@ -420,17 +420,17 @@ namespace VeltaNor
 			this.menuItemOpen.Text = "&Open...";
 			this.menuItemOpen.Click += new System.EventHandler(this.menuItemOpen_Click);
 			// 
-			// menuItem11
+			// menuFileSeparator1
 			// 
-			this.menuItem11.Index = 2;
-			this.menuItem11.Text = "-";
+			this.menuFileSeparator1.Index = 2;
+			this.menuFileSeparator1.Text = "-";
 			// 
-			// menuItem4
+			// menuItemSave
 			// 
-			this.menuItem4.Index = 3;
-			this.menuItem4.Shortcut = System.Windows.Forms.Shortcut.CtrlS;
-			this.menuItem4.Text = "&Save";
-			this.menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
+			this.menuItemSave.Index = 3;
+			this.menuItemSave.Shortcut = System.Windows.Forms.Shortcut.CtrlS;
+			this.menuItemSave.Text = "&Save";
+			this.menuItemSave.Click += new System.EventHandler(this.menuItemSave_Click);
 			// 
 			// menuItemSaveAs
 			// 
@@ -438,28 +438,28 @@ namespace VeltaNor
 			this.menuItemSaveAs.Text = "Save &As...";
 			this.menuItemSaveAs.Click += new System.EventHandler(this.menuItemSaveAs_Click);
 			// 
-			// menuItem5
+			// menuFileSeparator2
 			// 
-			this.menuItem5.Index = 5;
-			this.menuItem5.Text = "-";
+			this.menuFileSeparator2.Index = 5;
+			this.menuFileSeparator2.Text = "-";
 			// 
-			// menuItem1
+			// menuItemPrintPreview
 			// 
-			this.menuItem1.Index = 6;
-			this.menuItem1.Text = "Print Pre&view";
-			this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
+			this.menuItemPrintPreview.Index = 6;
+			this.menuItemPrintPreview.Text = "Print Pre&view";
+			this.menuItemPrintPreview.Click += new System.EventHandler(this.menuItemPrintPreview_Click);
 			// 
-			// menuItem2
+			// menuItemPrint
 			// 
-			this.menuItem2.Index = 7;
-			this.menuItem2.Shortcut = System.Windows.Forms.Shortcut.CtrlP;
-			this.menuItem2.Text = "&Print...";
-			this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click_1);
+			this.menuItemPrint.Index = 7;
+			this.menuItemPrint.Shortcut = System.Windows.Forms.Shortcut.CtrlP;
+			this.menuItemPrint.Text = "&Print...";
+			this.menuItemPrint.Click += new System.EventHandler(this.menuItemPrint_Click);
 			// 
-			// menuItem10
+			// menuFileSeparator3
 			// 
-			this.menuItem10.Index = 8;
-			this.menuItem10.Text = "-";
+			this.menuFileSeparator3.Index = 8;
+			this.menuFileSeparator3.Text = "-";
 			// 
 			// menuFileRecentFile
 			// 
@@ -467,25 +467,25 @@ namespace VeltaNor
 			this.menuFileRecentFile.Index = 9;
 			this.menuFileRecentFile.Text = "Recent Files";
 			// 
-			// menuItem3
+			// menuFileSeparator4
 			// 
-			this.menuItem3.Index = 10;
-			this.menuItem3.Text = "-";
+			this.menuFileSeparator4.Index = 10;
+			this.menuFileSeparator4.Text = "-";
 			// 
 			// menuFileExit
 			// 
 			this.menuFileExit.Index = 11;
 			this.menuFileExit.Text = "E&xit";
-			this.menuFileExit.Click += new System.EventHandler(this.menuItem2_Click);
+			this.menuFileExit.Click += new System.EventHandler(this.menuFileExit_Click);
 			// 
-			// menuItem9
+			// menuView
 			// 
-			this.menuItem9.Index = 1;
-			this.menuItem9.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.menuView.Index = 1;
+			this.menuView.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					   this.menuResetSizeAndLoc,
 																					   this.menuLEDs,
 																					   this.menuItemViewPrefs});
-			this.menuItem9.Text = "View";
+			this.menuView.Text = "View";
 			// 
 			// menuResetSizeAndLoc
 			// 
@@ -506,13 +506,13 @@ namespace VeltaNor
 			this.menuItemViewPrefs.Text = "Preferences...";
 			this.menuItemViewPrefs.Click += new System.EventHandler(this.menuItemViewPrefs_Click);
 			// 
-			// menuItem12
+			// menuList
 			// 
-			this.menuItem12.Index = 2;
-			this.menuItem12.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.menuList.Index = 2;
+			this.menuList.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					   this.menuItemCheckAll,
 																					   this.menuItemUncheckAll});
-			this.menuItem12.Text = "List";
+			this.menuList.Text = "List";
 			// 
 			// menuItemCheckAll
 			// 
@@ -553,26 +553,26 @@ namespace VeltaNor
 			this.menuAutoJournal.Text = "Automatic Archive";
 			this.menuAutoJournal.Click += new System.EventHandler(this.menuAutoJournal_Click);
 			// 
-			// menuItem6
+			// menuHelp
 			// 
-			this.menuItem6.Index = 4;
-			this.menuItem6.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																					  this.menuItem7,
-																					  this.menuItem8});
-			this.menuItem6.Text = "Help";
+			this.menuHelp.Index = 4;
+			this.menuHelp.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+																					  this.menuHelpContents,
+																					  this.menuHelpAbout});
+			this.menuHelp.Text = "Help";
 			// 
-			// menuItem7
+			// menuHelpContents
 			// 
-			this.menuItem7.Index = 0;
-			this.menuItem7.Shortcut = System.Windows.Forms.Shortcut.F1;
-			this.menuItem7.Text = "Help Contents";
-			this.menuItem7.Click += new System.EventHandler(this.menuItem7_Click);
+			this.menuHelpContents.Index = 0;
+			this.menuHelpContents.Shortcut = System.Windows.Forms.Shortcut.F1;
+			this.menuHelpContents.Text = "Help Contents";
+			this.menuHelpContents.Click += new System.EventHandler(this.menuHelpContents_Click);
 			// 
-			// menuItem8
+			// menuHelpAbout
 			// 
-			this.menuItem8.Index = 1;
-			this.menuItem8.Text = "About DraveTec To Do ";
-			this.menuItem8.Click += new System.EventHandler(this.menuItem8_Click);
+			this.menuHelpAbout.Index = 1;
+			this.menuHelpAbout.Text = "About DraveTec To Do ";
+			this.menuHelpAbout.Click += new System.EventHandler(this.menuHelpAbout_Click);
 			// 
 			// toolBar1
 			// 
@@ -763,7 +763,7 @@ namespace VeltaNor
 		}
 
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void menuFileExit_Click(object sender, System.EventArgs e)
 		{
 			saveFile();
 			this.mruMenu.SaveToRegistry();
@@ -1354,19 +1354,19 @@ namespace VeltaNor
 			editItem();
 		}
 
-		private void menuItem1_Click(object sender, System.EventArgs e)
+		private void menuItemPrintPreview_Click(object sender, System.EventArgs e)
 		{
 			PrintUtility pu = new PrintUtility();
 			pu.PrintPreviewTree(treeViewMain, labelDate.Text);
 		}
 
-		private void menuItem2_Click_1(object sender, System.EventArgs e)
+		private void menuItemPrint_Click(object sender, System.EventArgs e)
 		{
 			PrintUtility pu = new PrintUtility();
 			pu.PrintTree(treeViewMain, labelDate.Text);			
 		}
 
-		private void menuItem4_Click(object sender, System.EventArgs e)
+		private void menuItemSave_Click(object sender, System.EventArgs e)
 		{
 			saveFile();
 		}
@@ -1627,7 +1627,7 @@ namespace VeltaNor
 			}
 		}
 
-		private void menuItem7_Click(object sender, System.EventArgs e)
+		private void menuHelpContents_Click(object sender, System.EventArgs e)
 		{
 			openDocument(appLoc + "help" + Path.DirectorySeparatorChar + "help.html");
 		}
@@ -1645,7 +1645,7 @@ namespace VeltaNor
 			System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi);
 		}
 
-		private void menuItem8_Click(object sender, System.EventArgs e)
+		private void menuHelpAbout_Click(object sender, System.EventArgs e)
 		{
 			About about = new About();
 		}
@@ -1708,7 +1708,7 @@ namespace VeltaNor
 		}
 		private void fileCopyCheck()
 		{
-			IFormatter formatter2 = new BinaryFormatter();
+			IFormatter formatter = new BinaryFormatter();
 			
 			
 			IsolatedStorageFileStream fileCheck;
@@ -1733,7 +1733,7 @@ namespace VeltaNor
 			
 			try
 			{
-				typicalItems = (ToDoItems) formatter2.Deserialize(fileCheck);
+				typicalItems = (ToDoItems) formatter.Deserialize(fileCheck);
 			}
 			catch (Exception)
 			{
@@ -1745,12 +1745,12 @@ namespace VeltaNor
 			try
 			{
 				
-				Stream openFileStream2 = new FileStream(appDataLoc + @"master.cmtd",
+				Stream openFileStream = new FileStream(appDataLoc + @"master.cmtd",
 				                                        FileMode.Create,
 				                                        FileAccess.Write, FileShare.None);
 				
-				formatter2.Serialize(openFileStream2, typicalItems);
-				openFileStream2.Close();
+				formatter.Serialize(openFileStream, typicalItems);
+				openFileStream.Close();
 				
 			}
 			catch (Exception)
