@@ -159,8 +159,8 @@ namespace VeltaNor
 			{
 				menuLEDs.Checked = true;
 				treeViewMain.ImageList = imageListNode;
-				treeViewMain.ImageIndex = 1;
-				treeViewMain.SelectedImageIndex = 1;
+				treeViewMain.ImageIndex = LED_OFF;
+				treeViewMain.SelectedImageIndex = LED_OFF;
 			}
 			else
 			{
@@ -803,7 +803,7 @@ namespace VeltaNor
 			TreeNode currentNode = treeViewMain.SelectedNode;
 			TreeNode parentNode = null;
 			int index = 0;
-			ToDoItem item = new ToDoItem(0, text, false, 0, true, false);
+			ToDoItem item = new ToDoItem(ToDoItem.TYPE_TODO, text, false, 0, true, false);
 			node.Tag = item;
 			if (currentNode != null)
 			{
@@ -1229,11 +1229,11 @@ namespace VeltaNor
 			item.IsChecked = node.Checked;
 			if(node.ImageIndex >= ICON_WHITE_EMAIL && node.ImageIndex <= ICON_GREEN_EMAIL)
 			{
-				item.Type = 1;
+				item.Type = ToDoItem.TYPE_EMAIL;
 			}
 			else
 			{
-				item.Type = 0;
+				item.Type = ToDoItem.TYPE_TODO;
 			}
 		}
 		
@@ -1279,11 +1279,11 @@ namespace VeltaNor
 				}
 				
 				int color = item.LedColor;
-				if (item.Type == 0)
+				if (item.Type == ToDoItem.TYPE_TODO)
 				{
 					curr.ImageIndex = color;
 				}
-				else if (item.Type == 1)
+				else if (item.Type == ToDoItem.TYPE_EMAIL)
 				{
 					if ( color == LED_TRANSPARENT)
 					{
@@ -1576,31 +1576,31 @@ namespace VeltaNor
 													{
 														if(e.KeyCode == Keys.R)
 														{
-															itemColor(2);
+															itemColor(LED_RED);
 														}
 														else
 														{
 															if(e.KeyCode == Keys.Y)
 															{
-																itemColor(3);
+																itemColor(LED_YELLOW);
 															}
 															else
 															{
 																if(e.KeyCode == Keys.G)
 																{
-																	itemColor(4);
+																	itemColor(LED_GREEN);
 																}
 																else
 																{
 																	if(e.KeyCode == Keys.O)
 																	{
-																		itemColor(1);
+																		itemColor(LED_OFF);
 																	}
 																	else
 																	{
 																		if(e.KeyCode == Keys.N)
 																		{
-																			itemColor(0);
+																			itemColor(LED_TRANSPARENT);
 																		}
 																		else
 																		{
