@@ -1046,7 +1046,7 @@ namespace VeltaNor
 
 		private void viewJournal()
 		{
-			Journal j = new Journal(journalFile);
+			new Journal(journalFile);
 		}
 		 
 		private void toggleChecked()
@@ -1172,10 +1172,6 @@ namespace VeltaNor
 			{
 				TreeNode n = e.Node;
 				
-				Font f = n.NodeFont;
-				if (f == null)
-					f = treeViewMain.Font;
-				
 				if(n.Checked)
 				{
 					ToDoItem item = (ToDoItem) n.Tag;
@@ -1188,9 +1184,7 @@ namespace VeltaNor
 		
 		private int getLevel(TreeNode node)
 		{
-			int level = node.Level;
-			
-			return level;
+			return node.Level;
 		}
 
 		private ToDoItems convertTreeViewToItemList()
@@ -1408,12 +1402,7 @@ namespace VeltaNor
 			bool shouldJournal = false;
 			DateTime now = DateTime.Today;
 			string today  = now.ToShortDateString();
-			int markedToday;
-			if(today.CompareTo(s) != 0)
-				markedToday = 0;
-			else
-				markedToday = 1;
-			bool isMarkedToday = markedToday != 0 ? true : false;
+			bool isMarkedToday = today.CompareTo(s) == 0;
 			bool hasUncheckedChildren = this.hasUncheckedChildren(node);
 			if(moveTodayTasks)
 			{
@@ -1642,12 +1631,12 @@ namespace VeltaNor
 				psi = new System.Diagnostics.ProcessStartInfo("xdg-open", "\"" + path + "\"");
 				psi.UseShellExecute = false;
 			}
-			System.Diagnostics.Process p = System.Diagnostics.Process.Start(psi);
+			System.Diagnostics.Process.Start(psi);
 		}
 
 		private void menuHelpAbout_Click(object sender, System.EventArgs e)
 		{
-			About about = new About();
+			new About();
 		}
 		
 		private void dump()

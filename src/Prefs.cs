@@ -133,9 +133,9 @@ namespace VeltaNor
 			if(result == DialogResult.OK)
 			{
 				// The dialog's AutoArchive option is stored as AutoJournal.
-				AutoJournal = (dlg.AutoArchive == true ? true : false);
-				ShowLeds    = (dlg.ShowLeds    == true ? true : false);
-				MinToTray   = (dlg.MinToTray   == true ? true : false);
+				AutoJournal = dlg.AutoArchive;
+				ShowLeds = dlg.ShowLeds;
+				MinToTray = dlg.MinToTray;
 			}
 
 		}

@@ -32,17 +32,13 @@ namespace VeltaNor
 
 		public static ToDoItems load(String fileName)
 		{
-			ToDoItems obj = null;
-
 			// A null or empty name yields an empty list without touching the disk.
 			if(fileName == null || fileName.Length == 0)
 			{
 				return new ToDoItems();
 			}
 			
-			obj = loadXML(fileName);
-			
-			return obj;
+			return loadXML(fileName);
 		}
 
 		private bool saveXML(String fileName)
