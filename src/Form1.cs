@@ -1474,145 +1474,96 @@ namespace VeltaNor
 			{
 				this.editItem();
 			}
-			else 
+			else if(e.KeyCode == Keys.F7)
 			{
-				if(e.KeyCode == Keys.F7)
+				mruMenu.RemoveAll();
+			}
+			else if(e.KeyCode == Keys.Oemplus || e.KeyCode == Keys.Add)
+			{
+				addItem();
+				if(e.Shift)
 				{
-					mruMenu.RemoveAll();
+					upItem();
+					editItem();
 				}
-				else 
+			}
+			else if(e.KeyCode == Keys.Delete)
+			{
+				deleteItem();
+			}
+			else if(e.KeyCode == Keys.Down)
+			{
+				if(e.Control)
 				{
-					if(e.KeyCode == Keys.Oemplus || e.KeyCode == Keys.Add)
-					{
-						addItem();
-						if(e.Shift)
-						{
-							upItem();
-							editItem();
-						}
-					}
-					else 
-					{
-						if(e.KeyCode == Keys.Delete)
-						{
-							deleteItem();
-						}
-						else 
-						{
-							if(e.KeyCode == Keys.Down)
-							{
-								if(e.Control)
-								{
-									downItem();
-								}
-							}
-							else
-							{
-								if(e.KeyCode == Keys.Up)
-								{
-									if(e.Control)
-									{
-										upItem();
-									}
-								} 
-								else
-								{
-									if(e.KeyCode == Keys.Left)
-									{
-										if(e.Control)
-										{
-											leftItem();
-										}
-									}
-									else 
-									{
-										if(e.KeyCode == Keys.Right)
-										{
-											if(e.Control)
-											{
-												rightItem();
-											}
-										}
-										else
-										{
-											if(e.KeyCode == Keys.D)
-											{
-												if(e.Control)
-												{
-													dump();
-												}
-											}
-											else
-											{
-												if(e.KeyCode == Keys.J)
-												{
-													if(e.Control)
-												    {
-														moveCompletedToJournal(true);
-													}
-													else
-													{
-														viewJournal();
-													}
-												}
-												else
-												{
-													if(e.KeyCode == Keys.X)
-													{
-														toggleChecked();
-													}
-													else
-													{
-														if(e.KeyCode == Keys.R)
-														{
-															itemColor(LED_RED);
-														}
-														else
-														{
-															if(e.KeyCode == Keys.Y)
-															{
-																itemColor(LED_YELLOW);
-															}
-															else
-															{
-																if(e.KeyCode == Keys.G)
-																{
-																	itemColor(LED_GREEN);
-																}
-																else
-																{
-																	if(e.KeyCode == Keys.O)
-																	{
-																		itemColor(LED_OFF);
-																	}
-																	else
-																	{
-																		if(e.KeyCode == Keys.N)
-																		{
-																			itemColor(LED_TRANSPARENT);
-																		}
-																		else
-																		{
-																			if(e.KeyCode == Keys.E)
-																			{
-																				openEmail();
-																			}
-																		}
-																	}
-																}
-															}
-														}
-													}
-												}
-											}
-										}
-									}
-				
-								}
-							}
-						}
-					}
+					downItem();
 				}
+			}
+			else if(e.KeyCode == Keys.Up)
+			{
+				if(e.Control)
+				{
+					upItem();
+				}
+			}
+			else if(e.KeyCode == Keys.Left)
+			{
+				if(e.Control)
+				{
+					leftItem();
+				}
+			}
+			else if(e.KeyCode == Keys.Right)
+			{
+				if(e.Control)
+				{
+					rightItem();
+				}
+			}
+			else if(e.KeyCode == Keys.D)
+			{
+				if(e.Control)
+				{
+					dump();
+				}
+			}
+			else if(e.KeyCode == Keys.J)
+			{
+				if(e.Control)
+				{
+					moveCompletedToJournal(true);
+				}
+				else
+				{
+					viewJournal();
+				}
+			}
+			else if(e.KeyCode == Keys.X)
+			{
+				toggleChecked();
+			}
+			else if(e.KeyCode == Keys.R)
+			{
+				itemColor(LED_RED);
+			}
+			else if(e.KeyCode == Keys.Y)
+			{
+				itemColor(LED_YELLOW);
+			}
+			else if(e.KeyCode == Keys.G)
+			{
+				itemColor(LED_GREEN);
+			}
+			else if(e.KeyCode == Keys.O)
+			{
+				itemColor(LED_OFF);
+			}
+			else if(e.KeyCode == Keys.N)
+			{
+				itemColor(LED_TRANSPARENT);
+			}
+			else if(e.KeyCode == Keys.E)
+			{
+				openEmail();
 			}
 		}
 
